@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+using AC200Diagnostics;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The controller stand-in on the network link, for every test class of the collection "AC210"
+public class StandIn : IDisposable
+{
+    public static int Port;
+    Process process;
+
+    public StandIn()
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "stubs", "ac210.py")))
+        {
+            dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+        }
+        Port = Ui.Free_port();
+        ProcessStartInfo psi = new ProcessStartInfo("python3",
+            $"{dir}/stubs/ac210.py --tcp {Port} --version {Ui.VERSION} --takeoff {Ui.TAKEOFF}");
+        psi.UseShellExecute = false;
+        psi.RedirectStandardOutput = true;
+        process = Process.Start(psi);
+        process.StandardOutput.ReadLine();     // "network link: ..." once it listens
+    }
+
+    public void Dispose()
+    {
+        process.Kill();
+    }
+}
+
+[CollectionDefinition("AC210")]
+public class AC210Collection : ICollectionFixture<StandIn>
+{
+}
+
+// Form1 as a user drives it, and answers to the dialogs that a click opens
+static class Ui
+{
+    public const int VERSION = 10149;
+    public const int TAKEOFF = 5400;
+
+    public static int Free_port()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    // Form1 shown and connected to the stand-in, as a user would do it
+    public static Form1 Connect()
+    {
+        Form1 f = new Form1();
+        f.Show();
+        f.Controls["tb_port"].Text = "127.0.0.1:" + StandIn.Port;
+        ((Button)f.Controls["btn_connect"]).PerformClick();
+        return f;
+    }
+
+    // Clicks the button; each step gets the topmost dialog while it is open, until the step says it is done
+    public static void Click(Control button, params Func<Form, bool>[] steps)
+    {
+        Form owner = button.FindForm();
+        int step = 0;
+        Timer timer = new Timer();
+        timer.Interval = 100;
+        timer.Tick += (s, e) =>
+        {
+            Form top = Application.OpenForms[Application.OpenForms.Count - 1];
+            if (top != owner && step < steps.Length && steps[step](top))
+            {
+                step++;
+            }
+        };
+        timer.Start();
+        ((Button)button).PerformClick();
+        timer.Stop();
+        Assert.Equal(steps.Length, step);
+    }
+
+    public static string Message(Form box)
+    {
+        return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+    }
+}
