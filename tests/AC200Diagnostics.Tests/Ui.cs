@@ -68,25 +68,93 @@ static class Ui
         return f;
     }
 
-    // Clicks the button; each step gets the topmost dialog while it is open, until the step says it is done
+    // Clicks the button; each step gets the topmost dialog while it is open, until the step says it is done.
+    // A step that throws, or waits 20 s, fails the click and every dialog left is closed.
     public static void Click(Control button, params Func<Form, bool>[] steps)
     {
         Form owner = button.FindForm();
         int step = 0;
+        int ticks = 0;
+        Exception failure = null;
         Timer timer = new Timer();
         timer.Interval = 100;
         timer.Tick += (s, e) =>
         {
             Form top = Application.OpenForms[Application.OpenForms.Count - 1];
-            if (top != owner && step < steps.Length && steps[step](top))
+            if (top == owner)
             {
-                step++;
+                return;
+            }
+            if (failure == null && step < steps.Length && ++ticks > 200)
+            {
+                failure = new TimeoutException("step " + step + " waited on " + top.Text);
+            }
+            if (failure != null || step == steps.Length)
+            {
+                top.Close();
+                return;
+            }
+            try
+            {
+                if (steps[step](top))
+                {
+                    step++;
+                    ticks = 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                failure = new Exception("step " + step + " on " + top.Text + " " + (top.GetType().Name == "MessageBoxForm" ? Message(top) : ""), ex);
             }
         };
         timer.Start();
         ((Button)button).PerformClick();
         timer.Stop();
+        if (failure != null)
+        {
+            throw failure;
+        }
         Assert.Equal(steps.Length, step);
+    }
+
+    // Runs the action after the step, so that a dialog it opens comes to the next step
+    public static void Later(Form f, Action action)
+    {
+        f.BeginInvoke(action);
+    }
+
+    public static void Press(Form f, string button)
+    {
+        Later(f, () => ((Button)f.Controls[button]).PerformClick());
+    }
+
+    // Step: picks the runs in Run History and presses the button
+    public static Func<Form, bool> Choose(string button, params int[] runs)
+    {
+        return f3 =>
+        {
+            foreach (ListViewItem item in ((ListView)f3.Controls["listView1"]).Items)
+            {
+                item.Selected = Array.IndexOf(runs, int.Parse(item.Text)) >= 0;
+            }
+            Press(f3, button);
+            return true;
+        };
+    }
+
+    // Step: the text of a message box, which it closes
+    public static Func<Form, bool> Answer(System.Collections.Generic.List<string> messages)
+    {
+        return box =>
+        {
+            if (box.GetType().Name != "MessageBoxForm")
+            {
+                return false;
+            }
+            messages.Add(Message(box));
+            box.Close();
+            return true;
+        };
     }
 
     public static string Message(Form box)

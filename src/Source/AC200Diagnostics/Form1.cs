@@ -166,6 +166,73 @@ namespace AC200Diagnostics
             G_run_number = 0;
             Form3 f3 = new Form3();
             f3.ShowDialog();
+            if (G_run_number != 0)
+            {
+                View_run();
+            }
+        }
+
+        // download runs first..last with ATXLOG into the file; false after an error, with no file written
+        bool Load_log(int first_run, int last_run, string filename)
+        {
+            MemoryStream log = new MemoryStream();
+            string line;
+            progressBar1.Value = 0;
+            Link_WriteLine("ATXLOG=" + first_run + "," + last_run);
+            if (DataFrom <= 1)
+            {
+                line = Link_ReadLine();
+                if (line != "OK")
+                {
+                    MessageBox.Show("Invalid Response from AC210", "Error");
+                    return false;
+                }
+                Comport_Change_Baud(115200);
+            }
+            while (true)
+            {
+                line = Link_ReadLine();
+                if (line.StartsWith(":D:Log="))
+                {
+                    byte[] bytes = Convert.FromBase64String(line.Substring(7));
+                    log.Write(bytes, 0, bytes.Length);
+                    progressBar1.Value = Math.Min((int)log.Length, progressBar1.Maximum);
+                    progressBar1.Refresh();
+                }
+                else if (line.StartsWith(":A:") || line == "!timeout")
+                {
+                    break;
+                }
+            }
+            if (DataFrom <= 1)
+            {
+                Comport_Change_Baud(19200);
+            }
+            if (line != ":A:OK")
+            {
+                MessageBox.Show(line.StartsWith(":A:ERR:") ? line.Substring(7) : "No answer from AC210", "Error");
+                return false;
+            }
+            File.WriteAllBytes(filename, log.ToArray());
+            return true;
+        }
+
+        void View_run()
+        {
+            if (!Load_log(G_run_number, G_run_number, "AMDiags.log"))
+            {
+                return;
+            }
+            d_r.run_number = (ushort)G_run_number;
+            G_log_chart_filename = "AMDiags.log";
+            tb_status.Text = "Run " + G_run_number + " downloaded";
+            Form2 f2 = new Form2();
+            f2.ShowDialog();
+            // Form2 leaves its adjusted file open
+            if (Form2.BinaryStreamIn != null)
+            {
+                Form2.BinaryStreamIn.Close();
+            }
         }
 
         public static string FormatSeconds(int secs)

@@ -2387,7 +2387,10 @@ namespace AC200Diagnostics
                 if (Unpack_get_next_entry(1) == 1)
                     break;
                 if ((G_time_inc) != G_time_inc_save)
+                {
+                    timerLogDisplay.Enabled = true;     // repaint with the new time units
                     return;
+                }
                 int log_ticks = GetLogTicksFromData();
 
                 x = (Gap_XfromLogTicks(log_ticks));

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using AC200Diagnostics;
+
+[Collection("AC210")]
+public class ViewTests
+{
+    // Form2 sets its time scroll bar's range (1000 in its designer) once it has read the run
+    static int Units(Form f2)
+    {
+        return ((ScrollBar)f2.Controls["hScrollBar1"]).Maximum;
+    }
+
+    static bool Close_when_drawn(Form f2)
+    {
+        if (Units(f2) == 1000)
+        {
+            return false;
+        }
+        f2.Close();
+        return true;
+    }
+
+    static bool Has_escape(byte[] log, int option)
+    {
+        for (int i = 0; i + 2 < log.Length; i++)
+        {
+            if (log[i] == 254 && log[i + 1] == 123 && log[i + 2] == option)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    [Fact]
+    public void View_selected_downloads_the_run_and_draws_it()
+    {
+        Form1 f = Ui.Connect();
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 2), Close_when_drawn);
+        Assert.Equal(2, Form1.d_r.run_number);
+        byte[] log = File.ReadAllBytes("AMDiags.log");
+        Assert.Equal(new byte[] { 254, 123, 1, 2, 0 }, log.Take(5));
+        Assert.Equal(255, log[log.Length - 1]);
+        // Form2's adjusted file: the run, with the steady cruise of stubs/runs.csv made a gap
+        byte[] adjusted = File.ReadAllBytes("AMDiags.tmp");
+        Assert.Equal(new byte[] { 254, 123, 10 }, adjusted.Take(3));
+        Assert.True(Has_escape(adjusted, 11));
+        f.Close();
+    }
+
+    [Fact]
+    public void Filter_level_0_keeps_every_record_and_2_makes_the_gap()
+    {
+        Form1 f = Ui.Connect();
+        List<string> messages = new List<string>();
+        int units2 = 0;
+        int units0 = 0;
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 2),
+            f2 =>
+            {
+                if (Units(f2) == 1000)
+                {
+                    return false;
+                }
+                units2 = Units(f2);
+                Ui.Later(f2, () => f2.Controls["tb_filter"].Text = "5");
+                return true;
+            },
+            Ui.Answer(messages),
+            f2 =>
+            {
+                f2.Controls["tb_filter"].Text = "0";
+                return true;
+            },
+            f2 =>
+            {
+                units0 = Units(f2);
+                return units0 != units2 && Close_when_drawn(f2);
+            });
+        Assert.Equal(new[] { "Filter value must be 0,1 or 2" }, messages);
+        Assert.True(units0 > units2 + 10);
+        Assert.False(Has_escape(File.ReadAllBytes("AMDiags.tmp"), 11));
+        f.Close();
+    }
+
+    [Fact]
+    public void Chart_is_drawn_again_after_a_time_units_change()
+    {
+        Form1 f = Ui.Connect();
+        int units100 = 0;
+        int units200 = 0;
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 2),
+            f2 =>
+            {
+                if (Units(f2) == 1000)
+                {
+                    return false;
+                }
+                units100 = Units(f2);
+                ((NumericUpDown)f2.Controls["numTimeIncs"]).Value = 200;
+                return true;
+            },
+            f2 =>
+            {
+                units200 = Units(f2);
+                return units200 != units100 && Close_when_drawn(f2);
+            });
+        Assert.True(units200 < units100);
+        f.Close();
+    }
+
+    [Fact]
+    public void View_works_more_than_once_in_a_session()
+    {
+        Form1 f = Ui.Connect();
+        foreach (int run in new[] { 1, 3 })
+        {
+            Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", run), Close_when_drawn);
+            Assert.Equal(run, Form1.d_r.run_number);
+        }
+        f.Close();
+    }
+}
