@@ -166,7 +166,11 @@ namespace AC200Diagnostics
             G_run_number = 0;
             Form3 f3 = new Form3();
             f3.ShowDialog();
-            if (G_run_number != 0)
+            if (G_first_run != 0)
+            {
+                Save_runs();
+            }
+            else if (G_run_number != 0)
             {
                 View_run();
             }
@@ -232,6 +236,21 @@ namespace AC200Diagnostics
             if (Form2.BinaryStreamIn != null)
             {
                 Form2.BinaryStreamIn.Close();
+            }
+        }
+
+        void Save_runs()
+        {
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.FileName = "AC210_runs_" + G_first_run + "_to_" + G_last_run + ".log";
+            if (dialog.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            progressBar1.Maximum = progressLoadBytes;
+            if (Load_log(G_first_run, G_last_run, dialog.FileName))
+            {
+                tb_status.Text = "Saved " + dialog.FileName + ", " + new FileInfo(dialog.FileName).Length + " bytes";
             }
         }
 
