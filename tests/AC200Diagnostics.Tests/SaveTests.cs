@@ -19,18 +19,6 @@ public class SaveTests
         return true;
     }
 
-    static int Run_start(byte[] log, int run)
-    {
-        for (int i = 0; i + 4 < log.Length; i++)
-        {
-            if (log[i] == 254 && log[i + 1] == 123 && log[i + 2] == 1 && log[i + 3] == run && log[i + 4] == 0)
-            {
-                return i;
-            }
-        }
-        return -1;
-    }
-
     [Fact]
     public void Save_selected_downloads_the_chosen_runs_into_a_file()
     {
@@ -49,8 +37,9 @@ public class SaveTests
                 return Press(dialog, "Save");
             });
         byte[] log = File.ReadAllBytes(file);
-        Assert.Equal(0, Run_start(log, 1));
-        Assert.InRange(Run_start(log, 2), 1, Run_start(log, 3) - 1);
+        // each run from its run-start escape, in order
+        Assert.Equal(0, Ui.Index(log, 254, 123, 1, 1, 0));
+        Assert.InRange(Ui.Index(log, 254, 123, 1, 2, 0), 1, Ui.Index(log, 254, 123, 1, 3, 0) - 1);
         Assert.Equal(255, log[log.Length - 1]);
         ProgressBar progress = (ProgressBar)f.Controls["progressBar1"];
         Assert.Equal(Form1.progressLoadBytes, progress.Maximum);

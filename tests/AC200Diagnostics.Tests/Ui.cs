@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -155,6 +156,19 @@ static class Ui
             box.Close();
             return true;
         };
+    }
+
+    // Where the bytes first stand in the log, or -1
+    public static int Index(byte[] log, params byte[] bytes)
+    {
+        for (int i = 0; i + bytes.Length <= log.Length; i++)
+        {
+            if (log.Skip(i).Take(bytes.Length).SequenceEqual(bytes))
+            {
+                return i;
+            }
+        }
+        return -1;
     }
 
     public static string Message(Form box)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,27 +15,21 @@ public class ViewTests
         return ((ScrollBar)f2.Controls["hScrollBar1"]).Maximum;
     }
 
-    static bool Close_when_drawn(Form f2)
+    // Step: once Form2 has drawn the run
+    static Func<Form, bool> When_drawn(Action<Form, int> then)
     {
-        if (Units(f2) == 1000)
+        return f2 =>
         {
-            return false;
-        }
-        f2.Close();
-        return true;
+            if (Units(f2) == 1000)
+            {
+                return false;
+            }
+            then(f2, Units(f2));
+            return true;
+        };
     }
 
-    static bool Has_escape(byte[] log, int option)
-    {
-        for (int i = 0; i + 2 < log.Length; i++)
-        {
-            if (log[i] == 254 && log[i + 1] == 123 && log[i + 2] == option)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
+    static Func<Form, bool> Close_when_drawn = When_drawn((f2, units) => f2.Close());
 
     [Fact]
     public void View_selected_downloads_the_run_and_draws_it()
@@ -48,7 +43,7 @@ public class ViewTests
         // Form2's adjusted file: the run, with the steady cruise of stubs/runs.csv made a gap
         byte[] adjusted = File.ReadAllBytes("AMDiags.tmp");
         Assert.Equal(new byte[] { 254, 123, 10 }, adjusted.Take(3));
-        Assert.True(Has_escape(adjusted, 11));
+        Assert.True(Ui.Index(adjusted, 254, 123, 11) > 0);
         f.Close();
     }
 
@@ -60,16 +55,11 @@ public class ViewTests
         int units2 = 0;
         int units0 = 0;
         Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 2),
-            f2 =>
+            When_drawn((f2, units) =>
             {
-                if (Units(f2) == 1000)
-                {
-                    return false;
-                }
-                units2 = Units(f2);
+                units2 = units;
                 Ui.Later(f2, () => f2.Controls["tb_filter"].Text = "5");
-                return true;
-            },
+            }),
             Ui.Answer(messages),
             f2 =>
             {
@@ -83,7 +73,7 @@ public class ViewTests
             });
         Assert.Equal(new[] { "Filter value must be 0,1 or 2" }, messages);
         Assert.True(units0 > units2 + 10);
-        Assert.False(Has_escape(File.ReadAllBytes("AMDiags.tmp"), 11));
+        Assert.Equal(-1, Ui.Index(File.ReadAllBytes("AMDiags.tmp"), 254, 123, 11));
         f.Close();
     }
 
@@ -94,16 +84,11 @@ public class ViewTests
         int units100 = 0;
         int units200 = 0;
         Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 2),
-            f2 =>
+            When_drawn((f2, units) =>
             {
-                if (Units(f2) == 1000)
-                {
-                    return false;
-                }
-                units100 = Units(f2);
+                units100 = units;
                 ((NumericUpDown)f2.Controls["numTimeIncs"]).Value = 200;
-                return true;
-            },
+            }),
             f2 =>
             {
                 units200 = Units(f2);

@@ -17,9 +17,9 @@ namespace AC200Diagnostics
 
         public static SerialPort ComPort;
         public static int DataFrom;             // 0 serial port, 2 network link
-        public static bool AC210_Connected = false;
+        public static bool AC210_Connected;
         public static int AC200_version_tnum;
-        public static byte[] ParamBuff = new byte[8];
+        public static byte[] ParamBuff;
         public static td_LogCtl LogCtl;
         public static Form2.td_stats d_r;
 
