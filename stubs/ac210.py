@@ -5,7 +5,7 @@ It holds the runs of a CSV file in its flash, encoded in the controller's log fo
 ATI, ATXHIST=0 and ATXLOG=<first>,<last> over a pseudo-terminal (--tty PATH, the serial link) and/or
 a TCP listener on 127.0.0.1 (--tcp PORT, the network link). See ../shared/design.md.
 """
-import argparse, base64, calendar, csv, os, socket, struct, sys, threading, time, tty
+import argparse, base64, calendar, csv, os, socket, struct, threading, time, tty
 
 FLASH_PAGES = 16320
 ESCAPE1, ESCAPE2, ESCAPE3, CHECKPOINT_START, FLASH_EOF = 254, 123, 125, 1, 255
@@ -25,23 +25,23 @@ OPEN_CIRCUIT_BIT, OVER_CURRENT_BIT = 0x100, 0x200
 def m8_record(row, secs):
     values = []
     for name, _ in M8_FIELDS:
-        text = row.get(name) or "0"
+        text = row.get(name) or ""
         if name == "log_ticks":
             values.append(1 + round(secs * TICKS_PER_SEC))
         elif name in ("bl_command", "bl_speed"):
-            values.append(ord(text) if text != "0" else 0)
+            values.append(ord(text) if text else 0)
         else:
-            values.append(int(text))
+            values.append(int(text or 0))
     return struct.pack(M8_FORMAT, *values)
 
 
-def encode_run(run, samples):
+def encode_run(run, records):
     """The run as the controller logs it: the run start escape, then the changed bytes of each record."""
-    first = samples[0][1]
+    first = records[0]
     out = bytearray([ESCAPE1, ESCAPE2, CHECKPOINT_START]) + struct.pack("<HBB", run, 1, 0) + first
     out.append(ESCAPE3)
     last = first
-    for _, m8 in samples[1:]:
+    for m8 in records[1:]:
         changed = [i for i in range(32) if m8[i] != last[i]]
         for i in changed:
             out += bytes([(i + 1) | (0x80 if i == changed[-1] else 0), m8[i]])
@@ -66,13 +66,12 @@ def load_runs(path):
     runs = {}
     for run, rows in sorted(rows_by_run.items()):
         secs = [float(r["secs"]) for r in rows]
-        samples = [(s, m8_record(r, s)) for s, r in zip(secs, rows)]
         start = calendar.timegm(time.strptime(rows[0]["start"], "%Y-%m-%d %H:%M")) - calendar.timegm((2000, 1, 1, 0, 0, 0))
         # time during which a value held above 0, sample to sample
         def held(name):
             return round(sum(b - a for a, b, r in zip(secs, secs[1:], rows) if int(r.get(name) or 0) > 0))
         sys_states = [int(r.get("sys_state") or 0) for r in rows]
-        log = encode_run(run, samples)
+        log = encode_run(run, [m8_record(r, s) for s, r in zip(secs, rows)])
         runs[run] = {"log": log, "hist": [run, start, round(secs[-1]), held("actualspeed"), held("pwm_val"), len(log),
                                           times_on(sys_states, OVER_CURRENT_BIT), times_on(sys_states, OPEN_CIRCUIT_BIT), 0, 0]}
     return runs
