@@ -3,7 +3,7 @@
 
 It holds the runs of a CSV file in its flash, encoded in the controller's log format, and answers
 ATI, ATXHIST=0 and ATXLOG=<first>,<last> over a pseudo-terminal (--tty PATH, the serial link) and/or
-a TCP listener on 127.0.0.1 (--tcp PORT, the network link). See ../shared/design.md.
+a TCP listener on 127.0.0.1 (--tcp PORT, the network link), as the project's shared design.md lays out.
 """
 import argparse, base64, calendar, csv, os, socket, struct, threading, time, tty
 

@@ -13,7 +13,7 @@ public class SaveTests
         return c.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
     }
 
-    static bool Press(Form f, string text)
+    static bool Press_button(Form f, string text)
     {
         All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
         return true;
@@ -27,14 +27,14 @@ public class SaveTests
         File.Delete(file);
         File.Delete("AC210_runs_1_to_2.log");
         // Cancel in the file dialog saves nothing
-        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_save_selected", 1, 2), box => Press(box, "Yes"),
-            dialog => Press(dialog, "Cancel"));
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_save_selected", 1, 2), box => Press_button(box, "Yes"),
+            dialog => Press_button(dialog, "Cancel"));
         Assert.False(File.Exists("AC210_runs_1_to_2.log"));
-        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_save_selected", 1, 2, 3), box => Press(box, "Yes"),
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_save_selected", 1, 2, 3), box => Press_button(box, "Yes"),
             dialog =>
             {
                 All(dialog).OfType<ComboBox>().First(c => c.Text == "AC210_runs_1_to_3.log").Text = file;
-                return Press(dialog, "Save");
+                return Press_button(dialog, "Save");
             });
         byte[] log = File.ReadAllBytes(file);
         // each run from its run-start escape, in order
