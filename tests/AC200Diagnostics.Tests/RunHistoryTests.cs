@@ -23,10 +23,10 @@ public class RunHistoryTests
             f3.Close();
             return true;
         });
-        Assert.Equal(new[] { "3", "2", "1" }, rows.Select(r => r[0]));
+        Assert.Equal(new[] { "4", "3", "2", "1" }, rows.Select(r => r[0]));
         // run 2 of stubs/runs.csv: 148 s, RPM all along, motor 30 s, one over-current, one open circuit
         string start = new DateTime(2026, 11, 5, 14, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("yy-MM-dd HH:mm");
-        Assert.Equal(new[] { "2", start, "0:02:28", "0:02:28", "0:00:30", "20.27", "1068", "1", "1", "", "" }, rows[1].Take(11));
+        Assert.Equal(new[] { "2", start, "0:02:28", "0:02:28", "0:00:30", "20.27", "1068", "1", "1", "", "" }, rows[2].Take(11));
         Assert.Equal("16.32", flash_size);
         Assert.Equal(0, Form1.G_run_number);
         f.Close();

@@ -102,7 +102,8 @@ public class ViewTests
     public void View_works_more_than_once_in_a_session()
     {
         Form1 f = Ui.Connect();
-        foreach (int run in new[] { 1, 3 })
+        // run 4 of stubs/runs.csv logs under 1 KB, a single page
+        foreach (int run in new[] { 1, 4 })
         {
             Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", run), Close_when_drawn);
             Assert.Equal(run, Form1.d_r.run_number);

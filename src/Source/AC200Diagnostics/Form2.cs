@@ -924,6 +924,7 @@ namespace AC200Diagnostics
             // Write output file as input file
             BinaryStreamOut.Close();
             BinaryStreamIn = new BinaryReader(File.Open(adj_filename, FileMode.Open));
+            ee_getc_page = -1;
         }
 
         int Unpack_handle_escape(int ifrom)
