@@ -120,6 +120,11 @@ namespace AC200Diagnostics
                 {
                     this.ReceiveSerialNL_timeout();
                 }
+                if (this.ComportInput == "!timeout")
+                {
+                    this.StopError("No answer from AC210");
+                    return true;
+                }
                 if (this.ComportInput.Length >= 4)
                 {
                     if (this.ComportInput.Substring(0, 3) == ":A:")
@@ -177,14 +182,16 @@ namespace AC200Diagnostics
                                     return true;
                                 }
                                 strArray[0] = this.kv_t[0].ToString();
+                                strArray[1] = "";
+                                strArray[2] = "";
                                 int campressed = this.kv_t[1];
-                                strArray[1] = Form1.FormatSeconds(campressed);
+                                strArray[3] = Form1.FormatSeconds(campressed);
                                 int uncompressed = this.kv_t[2];
-                                strArray[2] = Form1.FormatSeconds(uncompressed);
-                                strArray[3] = Form1.FormatPercent2(uncompressed, campressed);
-                                for (int i = 4; i < 9; i++)
+                                strArray[4] = Form1.FormatSeconds(uncompressed);
+                                strArray[5] = Form1.FormatPercent2(uncompressed, campressed);
+                                for (int i = 6; i < 11; i++)
                                 {
-                                    int val = this.kv_t[i - 1];
+                                    int val = this.kv_t[i - 3];
                                     string str2 = "";
                                     if (val != 0)
                                     {
@@ -324,7 +331,7 @@ namespace AC200Diagnostics
                 for (int i = 0; i < campressed; i++)
                 {
                     string str2 = this.listView1.SelectedItems[i].SubItems[6].Text;
-                    int num8 = int.Parse(str2);
+                    int.TryParse(str2, out int num8);
                     num6 += num8;
                 }
                 if (campressed > 1)

@@ -59,14 +59,50 @@ static class Ui
         return port;
     }
 
-    // Form1 shown and connected to the stand-in, as a user would do it
-    public static Form1 Connect()
+    // Form1 shown and connected to the stand-in, or to the given port, as a user would do it
+    public static Form1 Connect(string port = null)
     {
         Form1 f = new Form1();
         f.Show();
-        f.Controls["tb_port"].Text = "127.0.0.1:" + StandIn.Port;
+        f.Controls["tb_port"].Text = port ?? "127.0.0.1:" + StandIn.Port;
         ((Button)f.Controls["btn_connect"]).PerformClick();
         return f;
+    }
+
+    // Form1 connected to a controller that answers each command with the lines given for it and the rest with
+    // nothing, for lines that the stand-in never sends
+    public static Form1 Connect_scripted(System.Collections.Generic.Dictionary<string, string[]> answers)
+    {
+        answers["ATI"] = new[] { "AC210," + VERSION + ",16320,0000000000001815" };
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        System.Threading.Thread controller = new System.Threading.Thread(() =>
+        {
+            TcpClient client = listener.AcceptTcpClient();
+            listener.Stop();
+            StreamReader reader = new StreamReader(client.GetStream());
+            StreamWriter writer = new StreamWriter(client.GetStream());
+            writer.AutoFlush = true;
+            string command;
+            string[] lines;
+            try
+            {
+                while ((command = reader.ReadLine()) != null)
+                {
+                    if (answers.TryGetValue(command, out lines))
+                    {
+                        writer.Write(string.Join("", lines.Select(line => line + "\r\n")));
+                    }
+                }
+            }
+            catch (IOException)
+            {
+                // Form1 closed the link
+            }
+        });
+        controller.IsBackground = true;
+        controller.Start();
+        return Connect("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
     }
 
     // Clicks the button; each step gets the topmost dialog while it is open, until the step says it is done.

@@ -110,4 +110,26 @@ public class ViewTests
         }
         f.Close();
     }
+
+    [Fact]
+    public void A_garbled_log_line_fails_the_view_and_the_link_stays_in_step()
+    {
+        Form1 f = Ui.Connect_scripted(new Dictionary<string, string[]>
+        {
+            { "ATXHIST=0", new[] { "OK", ":D:DiagsU={1,16320}", ":D:DiagsH2={6,848000000,4,4,0,40,0,0,0,0}", ":A:OK" } },
+            { "ATXLOG=6,6", new[] { "OK", ":D:Log=/nt7AQYAAQ==", ":D:Log=/nt", ":D:Log=/w==", ":A:OK" } }
+        });
+        List<string> messages = new List<string>();
+        File.Delete("AMDiags.log");
+        Ui.Click(f.Controls["btn_run_history"], Ui.Choose("btn_view_selected", 6), Ui.Answer(messages));
+        Assert.Equal(new[] { "Garbled log line from AC210" }, messages);
+        Assert.False(File.Exists("AMDiags.log"));
+        Ui.Click(f.Controls["btn_run_history"], f3 =>
+        {
+            Assert.Equal("6", ((ListView)f3.Controls["listView1"]).Items[0].Text);
+            f3.Close();
+            return true;
+        });
+        f.Close();
+    }
 }

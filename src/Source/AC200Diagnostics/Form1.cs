@@ -40,12 +40,21 @@ namespace AC200Diagnostics
             InitializeComponent();
         }
 
+        // "!timeout" when no line comes or the link is closed, as Form3 reads the serial port
         public static string Data_ReadLine()
         {
-            string str = G_tcp_reader.ReadLine();
+            string str;
+            try
+            {
+                str = G_tcp_reader.ReadLine();
+            }
+            catch (IOException)
+            {
+                str = null;
+            }
             if (str == null)
             {
-                throw new IOException("Network link closed");
+                return "!timeout";
             }
             return str.TrimEnd('\r');
         }
@@ -181,6 +190,7 @@ namespace AC200Diagnostics
         {
             MemoryStream log = new MemoryStream();
             string line;
+            bool garbled = false;
             progressBar1.Value = 0;
             Link_WriteLine("ATXLOG=" + first_run + "," + last_run);
             if (DataFrom <= 1)
@@ -198,8 +208,16 @@ namespace AC200Diagnostics
                 line = Link_ReadLine();
                 if (line.StartsWith(":D:Log="))
                 {
-                    byte[] bytes = Convert.FromBase64String(line.Substring(7));
-                    log.Write(bytes, 0, bytes.Length);
+                    try
+                    {
+                        byte[] bytes = Convert.FromBase64String(line.Substring(7));
+                        log.Write(bytes, 0, bytes.Length);
+                    }
+                    catch (FormatException)
+                    {
+                        // bytes lost: read on to the closing line, then fail
+                        garbled = true;
+                    }
                     progressBar1.Value = Math.Min((int)log.Length, progressBar1.Maximum);
                     progressBar1.Refresh();
                 }
@@ -212,9 +230,9 @@ namespace AC200Diagnostics
             {
                 Comport_Change_Baud(19200);
             }
-            if (line != ":A:OK")
+            if (line != ":A:OK" || garbled)
             {
-                MessageBox.Show(line.StartsWith(":A:ERR:") ? line.Substring(7) : "No answer from AC210", "Error");
+                MessageBox.Show(line.StartsWith(":A:ERR:") ? line.Substring(7) : garbled ? "Garbled log line from AC210" : "No answer from AC210", "Error");
                 return false;
             }
             File.WriteAllBytes(filename, log.ToArray());

@@ -2026,6 +2026,10 @@ namespace AC200Diagnostics
                     e.Graphics.DrawString("M.Fine", this.Font, Brushes.DarkSlateGray, x + SYOFFSET, y2 + YADJUST_TXT);
                 }
             }
+            if ((data_rec.manual_keys & (MKEY_COARSE | MKEY_FINE)) == 0)
+            {
+                Last_man_fine_coarse = 0;
+            }
         }
 
         public System.Drawing.Drawing2D.PenAlignment Alignment
@@ -2153,7 +2157,11 @@ namespace AC200Diagnostics
             if (First_time)
             {
                 First_time = false;
-                Ini_transparent_colors();
+                // once: later redraws keep the brushes
+                if (Green_Brush == null)
+                {
+                    Ini_transparent_colors();
+                }
                 if (Message_count++ != 0)
                 {
                     x = 0;
@@ -2768,7 +2776,7 @@ namespace AC200Diagnostics
                             float h = 100;
                             float w = x - lx;
                             y = G_Y_pwm_base - h;
-                            e.Graphics.FillRectangle(Line_error_brush, x, y, w, h);
+                            e.Graphics.FillRectangle(Line_error_brush, lx, y, w, h);
                             if (!first_bl_error)
                             {
                                 if (Is_mouse_in_zone(x, G_Y_pwm_base, x + 2, G_Y_pwm_base - 5))
