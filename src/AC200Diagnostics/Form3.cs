@@ -7,7 +7,7 @@ namespace AC200Diagnostics
 
     public class Form3 : Form
     {
-        private int[] kv_t = new int[0x14];
+        private int[] kv_t = new int[20];
         private string ComportInput;
         private IContainer components = null;
         private string keystring;
@@ -47,7 +47,7 @@ namespace AC200Diagnostics
 
         public void DiagAddLine(string dline)
         {
-            if (this.tb_Diags.Text.Length > 0x1388)
+            if (this.tb_Diags.Text.Length > 5000)
             {
                 int index = this.tb_Diags.Text.IndexOf('\n');
                 if (index >= 0)
@@ -65,7 +65,7 @@ namespace AC200Diagnostics
             int startIndex;
             int index;
             string s;
-            bool flag = false;
+            bool found_end = false;
             this.k_ix = 0;
             startIndex = 1;
             while (true)
@@ -76,10 +76,10 @@ namespace AC200Diagnostics
                     index = this.keystring.IndexOf('}', startIndex);
                     if (index < 0)
                     {
-                        this.StopError("Could not find \'}\'");
+                        this.StopError("Could not find '}'");
                         return false;
                     }
-                    flag = true;
+                    found_end = true;
                 }
                 s = this.keystring.Substring(startIndex, index - startIndex);
                 if (!int.TryParse(s, out this.keyval))
@@ -88,11 +88,11 @@ namespace AC200Diagnostics
                     return false;
                 }
                 this.kv_t[this.k_ix++] = this.keyval;
-                if (flag)
+                if (found_end)
                 {
                     break;
                 }
-                if (this.k_ix > 0x12)
+                if (this.k_ix > 18)
                 {
                     this.StopError("Too many values for table");
                     return false;
@@ -109,7 +109,7 @@ namespace AC200Diagnostics
 
         private bool LoadHistory()
         {
-            string[] strArray = new String[12];
+            string[] row = new string[12];
             while (true)
             {
                 if (Form1.DataFrom == 2)
@@ -144,19 +144,17 @@ namespace AC200Diagnostics
                             {
                                 return true;
                             }
-                            int num2 = this.kv_t[0];
-                            int num3 = this.kv_t[1];
-                            int num4 = Form1.LogCtl.max_pages;
-                            if (num4 <= 0)
+                            int used_pages = this.kv_t[0];
+                            int flash_pages = Form1.LogCtl.max_pages;
+                            if (flash_pages <= 0)
                             {
-                                num4 = 0x3fc0;
+                                flash_pages = 16320;
                             }
-                            float num5 = num4;
-                            float num6 = num5 / 1000f;
-                            this.tb_flash_size.Text = $"{num6:0.00}";
-                            float num7 = num2 * 0x400;
-                            num7 /= 1048576f;
-                            this.tb_flash_used.Text = $"{num7:0.00}";
+                            float flash_mb = flash_pages / 1000f;
+                            this.tb_flash_size.Text = $"{flash_mb:0.00}";
+                            float used_mb = used_pages * 1024;
+                            used_mb /= 1048576f;
+                            this.tb_flash_used.Text = $"{used_mb:0.00}";
                         }
                         else
                         {
@@ -181,23 +179,23 @@ namespace AC200Diagnostics
                                 {
                                     return true;
                                 }
-                                strArray[0] = this.kv_t[0].ToString();
-                                strArray[1] = "";
-                                strArray[2] = "";
-                                int campressed = this.kv_t[1];
-                                strArray[3] = Form1.FormatSeconds(campressed);
-                                int uncompressed = this.kv_t[2];
-                                strArray[4] = Form1.FormatSeconds(uncompressed);
-                                strArray[5] = Form1.FormatPercent2(uncompressed, campressed);
+                                row[0] = this.kv_t[0].ToString();
+                                row[1] = "";
+                                row[2] = "";
+                                int rpm_secs = this.kv_t[1];
+                                row[3] = Form1.FormatSeconds(rpm_secs);
+                                int motor_secs = this.kv_t[2];
+                                row[4] = Form1.FormatSeconds(motor_secs);
+                                row[5] = Form1.FormatPercent2(motor_secs, rpm_secs);
                                 for (int i = 6; i < 11; i++)
                                 {
                                     int val = this.kv_t[i - 3];
-                                    string str2 = "";
+                                    string text = "";
                                     if (val != 0)
                                     {
-                                        str2 = val.ToString();
+                                        text = val.ToString();
                                     }
-                                    strArray[i] = str2;
+                                    row[i] = text;
                                 }
                             }
                             else
@@ -206,27 +204,26 @@ namespace AC200Diagnostics
                                 {
                                     return true;
                                 }
-                                strArray[0] = this.kv_t[0].ToString();
-                                strArray[1] = Form1.Convert_utc_secs_since_2000_to_displaytime((uint) this.kv_t[1]);
-                                int num11 = this.kv_t[2];
-                                strArray[2] = Form1.FormatSeconds(num11);
-                                int num8 = this.kv_t[3];
-                                strArray[3] = Form1.FormatSeconds(num8);
-                                int num9 = this.kv_t[4];
-                                strArray[4] = Form1.FormatSeconds(num9);
-                                strArray[5] = Form1.FormatPercent2(num9, num8);
+                                row[0] = this.kv_t[0].ToString();
+                                row[1] = Form1.Convert_utc_secs_since_2000_to_displaytime((uint) this.kv_t[1]);
+                                row[2] = Form1.FormatSeconds(this.kv_t[2]);
+                                int rpm_secs = this.kv_t[3];
+                                row[3] = Form1.FormatSeconds(rpm_secs);
+                                int motor_secs = this.kv_t[4];
+                                row[4] = Form1.FormatSeconds(motor_secs);
+                                row[5] = Form1.FormatPercent2(motor_secs, rpm_secs);
                                 for (int i = 6; i < 11; i++)
                                 {
-                                    int num12 = this.kv_t[i - 1];
-                                    string str3 = "";
-                                    if (num12 != 0)
+                                    int val = this.kv_t[i - 1];
+                                    string text = "";
+                                    if (val != 0)
                                     {
-                                        str3 = num12.ToString();
+                                        text = val.ToString();
                                     }
-                                    strArray[i] = str3;
+                                    row[i] = text;
                                 }
                             }
-                            ListViewItem item = new ListViewItem(strArray);
+                            ListViewItem item = new ListViewItem(row);
                             this.listView1.Items.Add(item);
                             Form1.listViewSetTextColour(item, 0);
                         }
@@ -242,8 +239,8 @@ namespace AC200Diagnostics
             this.listView1.GridLines = true;
             this.listView1.FullRowSelect = true;
             int width = 70;
-            int num6 = 70;
-            int num7 = 10;
+            int count_width = 70;
+            int right_cols = 10;
             this.listView1.Columns.Add("RunNum", width - 15);
             this.listView1.Columns.Add("Date/Time", width + 20);
             this.listView1.Columns.Add("Run time", width);
@@ -251,11 +248,11 @@ namespace AC200Diagnostics
             this.listView1.Columns.Add("Motor time", width);
             this.listView1.Columns.Add("MotorPcnt", width);
             this.listView1.Columns.Add("Log size", width);
-            this.listView1.Columns.Add("OverCurrent", num6);
-            this.listView1.Columns.Add("OpenCircuit", num6);
-            this.listView1.Columns.Add("WdRestarts", num6);
-            this.listView1.Columns.Add("ErrRestarts", num6);
-            for (int i = 0; i < num7; i++)
+            this.listView1.Columns.Add("OverCurrent", count_width);
+            this.listView1.Columns.Add("OpenCircuit", count_width);
+            this.listView1.Columns.Add("WdRestarts", count_width);
+            this.listView1.Columns.Add("ErrRestarts", count_width);
+            for (int i = 0; i < right_cols; i++)
             {
                 this.listView1.Columns[i].TextAlign = HorizontalAlignment.Right;
             }
@@ -275,12 +272,12 @@ namespace AC200Diagnostics
             }
             if (Form1.DataFrom <= 1)
             {
-                Form1.Comport_Change_Baud(0x1c200);
+                Form1.Comport_Change_Baud(115200);
             }
-            bool flag = this.LoadHistory();
+            this.LoadHistory();
             if (Form1.DataFrom <= 1)
             {
-                Form1.Comport_Change_Baud(0x4b00);
+                Form1.Comport_Change_Baud(19200);
             }
             if (this.ComportInput.StartsWith(":A:ERR:"))
             {
@@ -292,9 +289,7 @@ namespace AC200Diagnostics
         {
             try
             {
-                string str = Form1.ComPort.ReadLine();
-                char[] trimChars = new char[] { '\r' };
-                this.ComportInput = str.TrimEnd(trimChars);
+                this.ComportInput = Form1.ComPort.ReadLine().TrimEnd('\r');
             }
             catch (TimeoutException)
             {
@@ -302,52 +297,47 @@ namespace AC200Diagnostics
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btn_view_selected_Click(object sender, EventArgs e)
         {
             if (this.listView1.SelectedItems.Count == 0)
             {
                 MessageBox.Show("No runs selected", "Error");
                 return;
             }
-            string text = this.listView1.SelectedItems[0].SubItems[0].Text;
-            int num = int.Parse(text);
-            Form1.G_run_number = num;
+            Form1.G_run_number = int.Parse(this.listView1.SelectedItems[0].SubItems[0].Text);
             this.Close();
         }
 
         private void btn_save_selected_Click(object sender, EventArgs e)
         {
-            int campressed = this.listView1.SelectedItems.Count;
-            if (campressed == 0)
+            int count = this.listView1.SelectedItems.Count;
+            if (count == 0)
             {
                 MessageBox.Show("No runs selected", "Error");
             }
             else
             {
-                string text = this.listView1.SelectedItems[0].SubItems[0].Text;
-                int num2 = int.Parse(text);
-                int num3 = num2;
-                int num6 = 0;
-                for (int i = 0; i < campressed; i++)
+                int last_run = int.Parse(this.listView1.SelectedItems[0].SubItems[0].Text);
+                int first_run = last_run;
+                int log_bytes = 0;
+                for (int i = 0; i < count; i++)
                 {
-                    string str2 = this.listView1.SelectedItems[i].SubItems[6].Text;
-                    int.TryParse(str2, out int num8);
-                    num6 += num8;
+                    int.TryParse(this.listView1.SelectedItems[i].SubItems[6].Text, out int run_bytes);
+                    log_bytes += run_bytes;
                 }
-                if (campressed > 1)
+                if (count > 1)
                 {
-                    text = this.listView1.SelectedItems[campressed - 1].SubItems[0].Text;
-                    num3 = int.Parse(text);
+                    first_run = int.Parse(this.listView1.SelectedItems[count - 1].SubItems[0].Text);
                 }
-                int num11 = num6 / 0x400;
-                num11++;
-                int num10 = (num11 * 10) / 0x37;
-                string text2 = $"Save runs {num3} to {num2}, filesize: {num11}K, save time: {num10} (secs)";
-                if (MessageBox.Show("Proceed?", text2, MessageBoxButtons.YesNoCancel) == DialogResult.Yes)
+                int kbytes = log_bytes / 1024;
+                kbytes++;
+                int save_secs = (kbytes * 10) / 55;
+                string caption = $"Save runs {first_run} to {last_run}, filesize: {kbytes}K, save time: {save_secs} (secs)";
+                if (MessageBox.Show("Proceed?", caption, MessageBoxButtons.YesNoCancel) == DialogResult.Yes)
                 {
-                    Form1.G_first_run = num3;
-                    Form1.G_last_run = num2;
-                    Form1.progressLoadBytes = '\x0400' * num11;
+                    Form1.G_first_run = first_run;
+                    Form1.G_last_run = last_run;
+                    Form1.progressLoadBytes = 1024 * kbytes;
                     this.Close();
                 }
             }
@@ -375,65 +365,65 @@ namespace AC200Diagnostics
             this.label3 = new Label();
             base.SuspendLayout();
             this.listView1.HideSelection = false;
-            this.listView1.Location = new Point(12, 0x17);
+            this.listView1.Location = new Point(12, 23);
             this.listView1.Name = "listView1";
-            this.listView1.Size = new Size(0x30f, 0x1ba);
+            this.listView1.Size = new Size(783, 442);
             this.listView1.TabIndex = 0;
             this.listView1.UseCompatibleStateImageBehavior = false;
-            this.btn_view_selected.Location = new Point(0x2bf, 0x1ea);
+            this.btn_view_selected.Location = new Point(703, 490);
             this.btn_view_selected.Name = "btn_view_selected";
-            this.btn_view_selected.Size = new Size(0x5c, 0x17);
+            this.btn_view_selected.Size = new Size(92, 23);
             this.btn_view_selected.TabIndex = 1;
             this.btn_view_selected.Text = "View selected";
             this.btn_view_selected.UseVisualStyleBackColor = true;
-            this.btn_view_selected.Click += new EventHandler(this.button1_Click);
+            this.btn_view_selected.Click += new EventHandler(this.btn_view_selected_Click);
             this.tb_flash_size.Enabled = false;
-            this.tb_flash_size.Location = new Point(0x6a, 0x1d7);
+            this.tb_flash_size.Location = new Point(106, 471);
             this.tb_flash_size.Name = "tb_flash_size";
             this.tb_flash_size.RightToLeft = RightToLeft.Yes;
-            this.tb_flash_size.Size = new Size(0x4c, 20);
+            this.tb_flash_size.Size = new Size(76, 20);
             this.tb_flash_size.TabIndex = 2;
             this.label1.AutoSize = true;
-            this.label1.Location = new Point(0x16, 0x1da);
+            this.label1.Location = new Point(22, 474);
             this.label1.Name = "label1";
-            this.label1.Size = new Size(0x4e, 13);
+            this.label1.Size = new Size(78, 13);
             this.label1.TabIndex = 3;
             this.label1.Text = "Flash size (MB)";
             this.tb_flash_used.Enabled = false;
-            this.tb_flash_used.Location = new Point(0x6a, 0x1f1);
+            this.tb_flash_used.Location = new Point(106, 497);
             this.tb_flash_used.Name = "tb_flash_used";
             this.tb_flash_used.RightToLeft = RightToLeft.Yes;
-            this.tb_flash_used.Size = new Size(0x4c, 20);
+            this.tb_flash_used.Size = new Size(76, 20);
             this.tb_flash_used.TabIndex = 4;
             this.label2.AutoSize = true;
-            this.label2.Location = new Point(0x16, 500);
+            this.label2.Location = new Point(22, 500);
             this.label2.Name = "label2";
-            this.label2.Size = new Size(0x3a, 13);
+            this.label2.Size = new Size(58, 13);
             this.label2.TabIndex = 5;
             this.label2.Text = "Flash used";
-            this.btn_save_selected.Location = new Point(0x24f, 0x1ea);
+            this.btn_save_selected.Location = new Point(591, 490);
             this.btn_save_selected.Name = "btn_save_selected";
-            this.btn_save_selected.Size = new Size(0x5c, 0x17);
+            this.btn_save_selected.Size = new Size(92, 23);
             this.btn_save_selected.TabIndex = 6;
             this.btn_save_selected.Text = "Save Selected";
             this.btn_save_selected.UseVisualStyleBackColor = true;
             this.btn_save_selected.Click += new EventHandler(this.btn_save_selected_Click);
-            this.tb_Diags.Location = new Point(0x19, 0x21b);
+            this.tb_Diags.Location = new Point(25, 539);
             this.tb_Diags.Multiline = true;
             this.tb_Diags.Name = "tb_Diags";
             this.tb_Diags.ReadOnly = true;
             this.tb_Diags.ScrollBars = ScrollBars.Vertical;
-            this.tb_Diags.Size = new Size(770, 0x38);
+            this.tb_Diags.Size = new Size(770, 56);
             this.tb_Diags.TabIndex = 7;
             this.label3.AutoSize = true;
-            this.label3.Location = new Point(0x16, 0x20b);
+            this.label3.Location = new Point(22, 523);
             this.label3.Name = "label3";
-            this.label3.Size = new Size(0x25, 13);
+            this.label3.Size = new Size(37, 13);
             this.label3.TabIndex = 8;
             this.label3.Text = "Status";
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x327, 0x25a);
+            base.ClientSize = new Size(807, 602);
             base.Controls.Add(this.label3);
             base.Controls.Add(this.tb_Diags);
             base.Controls.Add(this.btn_save_selected);
