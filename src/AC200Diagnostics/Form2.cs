@@ -27,11 +27,11 @@ namespace AC200Diagnostics
         };
         Log_checkpoint_T Log_checkpoint;
 
-        byte[] M8Data = new byte[32];       // current m8 data
-        byte[] M8SaveData = new byte[32];   // m8 data saved for previous run
-        byte[] M8TempData = new byte[32];   // 
-        byte[] M8DataOut = new byte[32];    // m8 data for write
-        byte[] M8SaveDataOut = new byte[32];// saved M8 data for write
+        byte[] M8Data = new byte[M8_SIZE];       // current m8 data
+        byte[] M8SaveData = new byte[M8_SIZE];   // m8 data saved for previous run
+        byte[] M8TempData = new byte[M8_SIZE];   // 
+        byte[] M8DataOut = new byte[M8_SIZE];    // m8 data for write
+        byte[] M8SaveDataOut = new byte[M8_SIZE];// saved M8 data for write
 
         int ee_getc_page = -1;
         td_stats d_r;
@@ -116,10 +116,10 @@ namespace AC200Diagnostics
         int Time_cols;
         int Filtered_cols;
 
-        private byte[] M8Data2 = new byte[32];       // current m8 data
-        byte[] M8SaveData2In = new byte[32];   // m8 data saved for previous run
-        byte[] M8SaveDataIn = new byte[32];   // m8 data saved for previous run
-        byte[] M8PrevDataIn = new byte[32];   // m8 data saved for previous run
+        private byte[] M8Data2 = new byte[M8_SIZE];       // current m8 data
+        byte[] M8SaveData2In = new byte[M8_SIZE];   // m8 data saved for previous run
+        byte[] M8SaveDataIn = new byte[M8_SIZE];   // m8 data saved for previous run
+        byte[] M8PrevDataIn = new byte[M8_SIZE];   // m8 data saved for previous run
         int Data_run;
         int Filter_ticks = 500;
 
@@ -309,15 +309,15 @@ namespace AC200Diagnostics
        
         void B64_save_data_to_temp()
         {
-            Array.Copy(M8Data, M8TempData, 32);
+            Array.Copy(M8Data, M8TempData, M8_SIZE);
         }
         void B64_save_data_from_temp()
         {
-            Array.Copy(M8TempData, M8SaveData, 32);
+            Array.Copy(M8TempData, M8SaveData, M8_SIZE);
         }
         void B64_restore_data()
         {
-            Array.Copy(M8SaveData, M8Data, 32);
+            Array.Copy(M8SaveData, M8Data, M8_SIZE);
         }
 
         void GetCheckpointData2(int ifrom)
@@ -332,7 +332,7 @@ namespace AC200Diagnostics
             Log_checkpoint.ticks_per_log = CheckpointBuff[2];
             Log_checkpoint.wrap_cnt = CheckpointBuff[3];
             Log_checkpoint.type = (byte)ifrom;
-            Array.Copy(CheckpointBuff, 4, M8Data, 0, 32);
+            Array.Copy(CheckpointBuff, 4, M8Data, 0, M8_SIZE);
             if (ifrom == EELOG_C_CHECKPOINT_TIMEOUT)
             {
                 Checkpoint_ltick = GetInt32(M8Data, 0);
@@ -465,9 +465,9 @@ namespace AC200Diagnostics
                 ee_getc_pos = 2048;
             }
 
-            Array.Clear(M8Data, 0, 32);
-            Array.Clear(M8Data2, 0, 32);
-            Array.Clear(M8SaveDataIn, 0, 32);
+            Array.Clear(M8Data, 0, M8_SIZE);
+            Array.Clear(M8Data2, 0, M8_SIZE);
+            Array.Clear(M8SaveDataIn, 0, M8_SIZE);
             Check_ticks = 0;
             int rv = Unpack_get_next_entry2(0);
             if (rv != 0)
@@ -496,7 +496,7 @@ namespace AC200Diagnostics
             {
                 if (exitloop) break;
                 loop_count = 0;
-                Array.Copy(M8Data, M8SaveDataIn, 32);  // save M8 for this tick 
+                Array.Copy(M8Data, M8SaveDataIn, M8_SIZE);  // save M8 for this tick 
                 Array.Copy(M8Data2, M8SaveData2In, M8_SIZE);  // save M8 for this tick 
                 ee_getc_pos_save_in = ee_getc_pos;
                 Data_tick_offset_save = Data_tick_offset;
@@ -545,7 +545,7 @@ namespace AC200Diagnostics
                     else
                     {
                         ee_getc_pos = ee_getc_pos_save_in;
-                        Array.Copy(M8SaveDataIn, M8Data, 32);      // save M8 for this tick 
+                        Array.Copy(M8SaveDataIn, M8Data, M8_SIZE);      // save M8 for this tick 
                         Array.Copy(M8SaveData2In, M8Data2, M8_SIZE);      // save M8 for this tick 
                         Data_tick_offset = Data_tick_offset_save;
                         int i;
@@ -590,7 +590,7 @@ namespace AC200Diagnostics
                     {
                         int rsave_pos = ee_getc_pos;
                         ee_getc_pos = ee_getc_pos_save_in;
-                        Array.Copy(M8SaveDataIn, M8Data, 32);  // save M8 for this tick 
+                        Array.Copy(M8SaveDataIn, M8Data, M8_SIZE);  // save M8 for this tick 
                         Array.Copy(M8SaveData2In, M8Data2, M8_SIZE);  // save M8 for this tick 
                         Data_tick_offset = Data_tick_offset_save;
 
@@ -613,13 +613,13 @@ namespace AC200Diagnostics
                                 PackAndWriteEntry2(0);
                             }
                         }
-                        Array.Copy(M8Data, M8SaveDataIn, 32);  // save M8 for this tick 
+                        Array.Copy(M8Data, M8SaveDataIn, M8_SIZE);  // save M8 for this tick 
                         Array.Copy(M8Data2, M8SaveData2In, M8_SIZE);  // save M8 for this tick 
                         Array.Copy(M8PrevDataIn, M8Data2, M8_SIZE);
                         PutInt32(gap_start_ticks, M8Data2, 0);
                         PackAndWriteEntry2(EELOG_C_CHECKPOINT_GAP_START);
                        
-                        Array.Copy(M8SaveDataIn, M8Data, 32);  // save M8 for this tick 
+                        Array.Copy(M8SaveDataIn, M8Data, M8_SIZE);  // save M8 for this tick 
                         Array.Copy(M8SaveData2In, M8Data2, M8_SIZE);
                         gap_ticks_elapsed = (gap_end_ticks - gap_start_ticks) / Ticks_per_col;
                         drec_table += gap_ticks_elapsed;
@@ -1031,7 +1031,7 @@ namespace AC200Diagnostics
                     return escape_entry;
                 }
                 int cnt = 0;
-                byte offset2 = offset = (byte)(value & 0x7F);
+                byte offset2 = offset = (byte)(value & M8_OFFSET_MASK);
                 byte save_offset = 0;
                 int log_ticks;
 
@@ -1043,8 +1043,8 @@ namespace AC200Diagnostics
                         return 1;
                     }
                
-                    offset = (byte)(value & 0x7F);
-                    if (offset > 32)
+                    offset = (byte)(value & M8_OFFSET_MASK);
+                    if (offset > M8_SIZE)
                     {
                         DebugAbort("AC210_check_eelog: offset too high");
                         return 1;
@@ -1066,7 +1066,7 @@ namespace AC200Diagnostics
                         value = ee_getc();
                     }
                }
-                offset = (byte)(offset2 & 0x7F);
+                offset = (byte)(offset2 & M8_OFFSET_MASK);
 
                 log_ticks = GetInt32(M8Data, 0);
                 if (offset > 4)
@@ -1173,7 +1173,7 @@ namespace AC200Diagnostics
             data_rec.op_mode = M8Data[12];
 
             data_rec.manual_keys = M8Data[13];
-            data_rec.xoar_status = (byte)M8Data[14];
+            data_rec.xoar_status = M8Data[14];
             byte control = M8Data[15];
             data_rec.control_state = (byte)(control & 0x3);
             data_rec.motor_drive_state = (byte)(control >> 2 & 0xF);
@@ -1230,19 +1230,19 @@ namespace AC200Diagnostics
 
         ushort GetUInt16(byte[] bdata, int start_byte)
         {
-            int val = (int)bdata[start_byte] + ((int)bdata[start_byte + 1] << 8);
+            int val = bdata[start_byte] + (bdata[start_byte + 1] << 8);
             return ((ushort)val);
         }
         short GetInt16(byte[] bdata, int start_byte)
         {
-            int val = ((int)bdata[start_byte]) |
-                        ((int)bdata[start_byte + 1] << 8);
+            int val = bdata[start_byte] |
+                        (bdata[start_byte + 1] << 8);
             return ((short)val);
         }
         public int GetInt32(byte[] bdata, int start_byte)
         {
-            int val = (int)bdata[start_byte] + ((int)bdata[start_byte + 1] << 8) + 
-                ((int)bdata[start_byte + 2] << 16) + ((int)bdata[start_byte + 3] << 24);
+            int val = bdata[start_byte] + (bdata[start_byte + 1] << 8) + 
+                (bdata[start_byte + 2] << 16) + (bdata[start_byte + 3] << 24);
             return val;
         }
 
@@ -1491,21 +1491,21 @@ namespace AC200Diagnostics
         }
         float GetYfromBL_angle(int angle)
         {
-            float fangle = (float)angle;
+            float fangle = angle;
             fangle /= 10;
             float f2 = G_Y0 - G_Y_unit - G_Y_unit * fangle / 10;
             return f2;
         }
         float GetYfromBLLinePercent(byte bl_percent)
         {
-            float percent = (float)bl_percent;
+            float percent = bl_percent;
             float f2 = G_Y0 - G_Y_unit - G_Y_unit * percent / 100;
             return f2;
         }
 
         float GetYfromBL_enc_rpm(byte bl_enc_rpm, bool dir_coarse)
         {
-            float enc_rpm = (float)bl_enc_rpm;
+            float enc_rpm = bl_enc_rpm;
             enc_rpm *= 32;
             float enc_rpm2 = enc_rpm / 100;
             if(!dir_coarse)
@@ -1552,7 +1552,7 @@ namespace AC200Diagnostics
             const double c13dot581999778747559 = 13.581999778747559;
             const double c008659999817609787 = 0.008659999817609787;
 
-            double milli_volts = (float)millivolts;
+            double milli_volts = millivolts;
             double volts2 = c2230dot8 - milli_volts;
             double sqrt1 = c184dot47071838378906 + c0dot017319999635219574 * volts2;
             double sqrt2 = Math.Sqrt(sqrt1);
@@ -2047,26 +2047,19 @@ namespace AC200Diagnostics
         {
             redPen.Alignment = System.Drawing.Drawing2D.PenAlignment.Center; //draw a border around the rectangle
             Color tpc = SetTransparency(100, Color.Green);
-            SolidBrush Green_aBrush = new SolidBrush(tpc);
-            Green_Brush = Green_aBrush;
+            Green_Brush = new SolidBrush(tpc);
             tpc = SetTransparency(100, Color.Yellow);
-            SolidBrush Yellow_aBrush = new SolidBrush(tpc);
-            Yellow_Brush = Yellow_aBrush;
+            Yellow_Brush = new SolidBrush(tpc);
             tpc = SetTransparency(100, Color.Orange);
-            SolidBrush Orange_aBrush = new SolidBrush(tpc);
-            Orange_Brush = Orange_aBrush;
+            Orange_Brush = new SolidBrush(tpc);
             tpc = SetTransparency(100, Color.Red);
-            SolidBrush Red_aBrush = new SolidBrush(tpc);
-            Red_Brush = Red_aBrush;
+            Red_Brush = new SolidBrush(tpc);
             tpc = SetTransparency(50, Color.Blue);
-            SolidBrush Blue_aBrush = new SolidBrush(tpc);
-            Blue_Brush = Blue_aBrush;
+            Blue_Brush = new SolidBrush(tpc);
             for (int i = 0; i < 8; i++)
             {
-                Color cot = COLOR_T[i];
-                tpc = SetTransparency(100, cot);
-                SolidBrush bb = new SolidBrush(tpc);
-                BRUSH_MODE[i] = bb;
+                tpc = SetTransparency(100, COLOR_T[i]);
+                BRUSH_MODE[i] = new SolidBrush(tpc);
             }
         }
         bool Is_mouse_in_zone(float x, float y, float last_x, float last_y)
@@ -2312,7 +2305,7 @@ namespace AC200Diagnostics
             }
 
             // draw hash marks on x-axis
-            x = (float)G_X0;
+            x = G_X0;
             G_time_max = S_OFFSET;
 
             // print vertical annotation lines and grey lines on graph
