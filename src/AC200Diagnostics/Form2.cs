@@ -452,9 +452,9 @@ namespace AC200Diagnostics
             Unpack_position_ini();
 
             ee_getc_read_buffer();
-            int ma_code = GetInt32(eeBuff, 0);
-            bool mh = ma_code == 123456789; 
-            if (!mh)
+            int magic_code = GetInt32(eeBuff, 0);
+            bool magic_found = magic_code == 123456789; 
+            if (!magic_found)
             {
                 BinaryStreamIn.BaseStream.Seek(0, SeekOrigin.Begin);
                 ee_getc_pos = 0;
@@ -1209,10 +1209,10 @@ namespace AC200Diagnostics
             data_rec.ac_temperature = 1000;
             if (Form1.AC200_version_tnum >= 10149)
             {
-                short val9 = M8Data[27];
-                if (val9 != 0xff)   // Probe abscent
+                short ac_temp = M8Data[27];
+                if (ac_temp != 0xff)   // Probe abscent
                 {
-                    data_rec.ac_temperature = (short)(val9 - 50);
+                    data_rec.ac_temperature = (short)(ac_temp - 50);
                 }
                 
             }
